@@ -60,12 +60,12 @@ namespace Sytebex.ClientSdk.Web
                     {
                         // Only the first 500 characters of the body are kept, so long replies do
                         // not flood the verbose log.
-                        SPLogger.LogDebug("Response from request: " + wwwUrl + ": " + wwwBody.Truncate(500) + " (possibly truncated)", VerboseLoggingFlags.Web);
+                        SPLogger.LogDebug("Response from request: " + wwwUrl + ": " + wwwBody.Truncate(500) + " (possibly truncated)", VerboseLoggingFlags.Network);
                     }
                 }
                 else
                 {
-                    SPLogger.LogDebug("Response from request: " + wwwUrl + ": " + wwwBody, VerboseLoggingFlags.Web);
+                    SPLogger.LogDebug("Response from request: " + wwwUrl + ": " + wwwBody, VerboseLoggingFlags.Network);
                 }
             }
             else
@@ -79,7 +79,7 @@ namespace Sytebex.ClientSdk.Web
 #pragma warning disable CS0612 // Type or member is obsolete
 			if (requestLogLevel == RequestLogLevel.Full || requestLogLevel == RequestLogLevel.Url)
             {
-                SPLogger.LogDebug("Get: " + url, VerboseLoggingFlags.Web);
+                SPLogger.LogDebug("Get: " + url, VerboseLoggingFlags.Network);
             }
             return new WWW(url, null, headers);
         }
@@ -125,11 +125,11 @@ namespace Sytebex.ClientSdk.Web
             // that carry passwords or secrets.
             if (requestLogLevel == RequestLogLevel.Full)
             {
-                SPLogger.LogDebug("Post: " + url + "\r\n" + postData, VerboseLoggingFlags.Web);
+                SPLogger.LogDebug("Post: " + url + "\r\n" + postData, VerboseLoggingFlags.Network);
             }
             else if(requestLogLevel == RequestLogLevel.Url)
             {
-                SPLogger.LogDebug("Post: " + url, VerboseLoggingFlags.Web);
+                SPLogger.LogDebug("Post: " + url, VerboseLoggingFlags.Network);
             }
             // This must match the Content-Encoding header set above, or the server would read a
             // gzipped body as plain text or the reverse.
