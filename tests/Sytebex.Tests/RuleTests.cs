@@ -65,6 +65,8 @@ namespace Sytebex.Tests
         [Fact]
         public void EndpointUrlsTakePortAndEnvironmentUrl()
         {
+            var protocol = ServiceEndpoint.protocol;
+            ServiceEndpoint.protocol = "https";
             try
             {
                 var environment = new EnvironmentData("dev", null);
@@ -80,6 +82,7 @@ namespace Sytebex.Tests
             }
             finally
             {
+                ServiceEndpoint.protocol = protocol;
                 ServiceEndpoint.port = -1;
             }
         }
