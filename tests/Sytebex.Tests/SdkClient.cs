@@ -16,6 +16,8 @@ using Sytebex.ClientSdk.Config;
 using Sytebex.ClientSdk.Managers.GameConfig;
 using Sytebex.ClientSdk.Session;
 using Sytebex.ClientSdk.Web;
+using Sytebex.Core.Extensions;
+using Sytebex.Core.Utils;
 using Sytebex.UnityCommon;
 using UnityEngine;
 
@@ -90,11 +92,18 @@ namespace Sytebex.Tests
         public SdkClient Connected()
         {
             api.AppStart();
-            if (!Pump(() => api.IsConnected()))
+            // Connecting ends with the first full sync.
+            if (!Pump(() => api.IsConnected() && progressions.Count > 0))
             {
                 throw new TimeoutException("not connected: " + api.Debug_GetUserManagerState());
             }
             return this;
+        }
+
+        public static GameEvent NewEvent(string type, string data, EventCallbackRaw callback = null, string universeVersion = "universe-1")
+        {
+            return new GameEvent(data, IdGenerator.GenerateId(), type, TimeManager.CurrentClientTimeUtc().ToMillisSince1970(),
+                universeVersion, "gameconfig-1", false, null, callback);
         }
 
         public Coroutine StartChildCoroutine(IEnumerator routine) { return StartCoroutine(routine); }

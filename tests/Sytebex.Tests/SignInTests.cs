@@ -65,7 +65,6 @@ namespace Sytebex.Tests
                 Assert.Equal(TestServer.State.Find(userId).clientSecret, (string)saved["clientSecret"]);
                 Assert.Equal(client.api.Debug_GetClientSecret(), (string)saved["clientSecret"]);
 
-                Assert.True(client.Pump(() => client.progressions.Count > 0));
                 Assert.Equal(userId, (string)JObject.Parse(client.progressions[0])["userId"]);
             }
         }

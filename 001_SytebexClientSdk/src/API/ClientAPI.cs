@@ -415,7 +415,7 @@ namespace Sytebex.ClientSdk.API
 
 		public bool UniverseIsUpdated()
 		{
-			return false;
+			return universeVersionManager.GetLatestVersion() != universeHash;
 		}
 
 		public void Debug_AnonymousConnect()

@@ -46,12 +46,14 @@ namespace Sytebex.ClientSdk.Managers.Omniata
 
         private void UserIdPossiblyUpdated(string newUserId)
         {
-            // A changed id is stored but does not re-run initialization.
+            // Once tracking is initialized, a changed id switches the tracked user.
             var userIdHasBeenSet = userId != newUserId && newUserId != null;
 
             if (userIdHasBeenSet)
             {
                 userId = newUserId;
+                if (omniataInitializationComplete)
+                    omniataWrapper.ChangeUserData(newUserId);
             }
         }
 
