@@ -146,6 +146,19 @@ namespace GameServer
                 case "SP_CONNECT":
                     var account = state.FindBy(u => u.username != null && u.username == Text(data, "spUsername") && u.password == Text(data, "password"));
                     return account != null ? Connected(state, account) : Failure("invalid_credentials", "Wrong username or password");
+                case "FB_CONNECT":
+                    var facebookId = Text(data, "fbUserId");
+                    var linked = state.FindBy(u => facebookId != null && u.facebookId == facebookId);
+                    if (linked != null)
+                    {
+                        return Connected(state, linked);
+                    }
+                    if (!secretMatches || string.IsNullOrEmpty(facebookId))
+                    {
+                        return Failure("invalid_credentials", "Wrong client secret or no Facebook id");
+                    }
+                    user.facebookId = facebookId;
+                    return Connected(state, user);
                 case "GET_PLAYER":
                     var player = state.SessionUser(userId, sessionId);
                     if (player == null)

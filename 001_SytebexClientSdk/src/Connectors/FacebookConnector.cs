@@ -31,14 +31,22 @@ namespace Sytebex.ClientSdk.Connectors
 		/// Connects to gateway with Facebook.
 		/// </summary>
 		public void Connect() {
-			// Sends local user credentials together with the stored Facebook id and token; no
-			// callback is passed here, so OnFacebookConnect is not called from this method.
+			// Sends local user credentials together with the stored Facebook id and token; the
+			// answer goes to OnFacebookConnect.
 			userServiceClient.FacebookConnect(
 				clientSaveData.GetUserData().userId,
 				clientSaveData.GetUserData().clientSecret,
 
 				clientSaveData.GetUserData().fbUserId,
-				clientSaveData.GetUserData().fbAuthToken
+				clientSaveData.GetUserData().fbAuthToken,
+
+				new EventCallback<ConnectResponseDto>(delegate (ConnectResponseDto dto, Error error) {
+					if (error == null) {
+						OnFacebookConnect(dto.userData.userId, dto.userData.sessionId, null);
+					} else {
+						OnFacebookConnect(null, null, error);
+					}
+				})
 			);
 		}
 

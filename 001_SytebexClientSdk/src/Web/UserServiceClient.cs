@@ -181,9 +181,15 @@ namespace Sytebex.ClientSdk.Web
             SPLogger.LogDebug(Json.SerializeObject(registerUserRequest));
         }
 
-        public void FacebookConnect(string userId, string clientSecret, string fbUserId, string fbAccessToken)
+        public void FacebookConnect(string userId, string clientSecret, string fbUserId, string fbAccessToken,
+            EventCallback<ConnectResponseDto> callback)
         {
-            SPLogger.LogError("FACEBOOK CONNECT CURRENTLY NOT SUPPORTED. IT SHOULD BE FIXED!");
+            var fbConnectRequestDto = new FbConnectRequestDto(userId, clientSecret, fbUserId, fbAccessToken);
+            SendPlayerEvent("FB_CONNECT", fbConnectRequestDto, callback, null, null, true, RequestLogLevel.Url,
+                PlayerEventSender.PlayerEventEndpoint.User);
+            fbConnectRequestDto.clientSecret = "";
+            fbConnectRequestDto.fbAccessToken = "";
+            SPLogger.LogDebug(Json.SerializeObject(fbConnectRequestDto));
         }
     }
 }

@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using Facebook.Unity;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Sytebex.ClientSdk;
 using UnityEngine;
 
@@ -29,13 +32,12 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 			this.clientSaveData = clientSaveData;
 			this.textureDownloader = textureDownloader;
 
-			// IsFbInitialized always returns false here, so the constructor only logs and OnInit
-			// is not reached from this path.
 			if (this.IsFbInitialized()) {
 				SPLogger.LogDebug("FacebookManager::ctor Facebook is initialized.");
 				OnInit();
 			} else {
 				SPLogger.LogDebug("FacebookManager::ctor Calling FB.Init");
+				FB.Init(facebookAppId, OnInit, OnHideUnity);
 			}
 		}
 		
@@ -57,12 +59,12 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 		/// <returns><c>true</c>, if logged in was facebooked, <c>false</c> otherwise.</returns>
 		public bool IsLoggedIn()
 		{
-			return false;
+			return FB.IsLoggedIn;
 		}
 
 		private bool IsFbInitialized()
 		{
-			return false;
+			return FB.IsInitialized;
 		}
 
 		/// <summary>
@@ -70,19 +72,29 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 		/// </summary>
 		public void Authenticate() {
 			if (this.IsFbInitialized()) {
+				FB.LogInWithReadPermissions(permissions, result => OnLogin());
 			}
 		}
 		
 		private string GetCurrentFbUserId() {
-			return "";
+			return AccessToken.CurrentAccessToken.UserId;
 		}
 		
 		private string GetCurrentAccessToken() {
-			return "";
+			return AccessToken.CurrentAccessToken.TokenString;
 		}
 
 		private void OnLogin()
 		{
+			if (IsLoggedIn()) {
+				clientSaveData.GetUserData().fbUserId = GetCurrentFbUserId();
+				clientSaveData.GetUserData().fbAuthToken = GetCurrentAccessToken();
+				onFacebookAuthenticationCompleted(GetCurrentFbUserId(), GetCurrentAccessToken());
+				GetProfileInfo();
+				LoadProfilePicture();
+			} else {
+				onFacebookAuthenticationCancelled();
+			}
 		}
 
 		public void Logout() {
@@ -92,6 +104,13 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 
 		private void GetProfileInfo()
 		{
+			FB.API("/me?fields=id,first_name,gender,locale,timezone", result => {
+				if (string.IsNullOrEmpty(result.Error)) {
+					onFacebookProfileInfoRetrieved(JsonConvert.DeserializeObject<FacebookProfileInfo>(result.RawResult));
+				} else {
+					SPLogger.LogWarning("Facebook profile info failed: " + result.Error);
+				}
+			});
 		}
 
 		private void LoadProfilePicture()
@@ -101,6 +120,13 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 
 		private void LoadPictureApi(string url)
 		{
+			FB.API(url, result => {
+				if (string.IsNullOrEmpty(result.Error)) {
+					textureDownloader.LoadTexture(DeserializePictureUrlString(result.RawResult), LoadTextureCallback);
+				} else {
+					SPLogger.LogWarning("Facebook picture failed: " + result.Error);
+				}
+			});
 		}
 
 		private void LoadTextureCallback(string url, Texture2D texture)
@@ -109,7 +135,8 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 		}
 
 		private static string DeserializePictureUrlString(string response) {
-			return "";
+			var data = JObject.Parse(response)["data"].ToObject<Dictionary<string, object>>();
+			return DeserializePictureUrlObject(new Dictionary<string, object> { { "data", data } });
 		}
 		
 		private static string DeserializePictureUrlObject(object pictureObj)
