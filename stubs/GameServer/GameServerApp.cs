@@ -79,14 +79,18 @@ namespace GameServer
             return Json(200, new JsonObject { ["eventResult"] = new JsonObject { ["eventResultType"] = "SUCCESS", ["eventResponseData"] = data } });
         }
 
-        private static IResult Failure(string failureType, string message)
+        private static JsonObject FailureDto(string failureType, string message)
         {
-            var failure = new JsonObject
+            return new JsonObject
             {
                 ["failureType"] = failureType,
                 ["failureData"] = new JsonObject { ["type"] = failureType, ["message"] = message }
             };
-            return Json(200, new JsonObject { ["eventResult"] = new JsonObject { ["eventResultType"] = "FAILURE", ["failure"] = failure } });
+        }
+
+        private static IResult Failure(string failureType, string message)
+        {
+            return Json(200, new JsonObject { ["eventResult"] = new JsonObject { ["eventResultType"] = "FAILURE", ["failure"] = FailureDto(failureType, message) } });
         }
 
         private static IResult Connected(GameState state, User user)
@@ -205,12 +209,7 @@ namespace GameServer
                     var eventId = Text(gameEvent, "eventId");
                     if (string.IsNullOrEmpty(Text(gameEvent, "gameEventType")))
                     {
-                        var failure = new JsonObject
-                        {
-                            ["failureType"] = "invalid_event",
-                            ["failureData"] = new JsonObject { ["type"] = "invalid_event", ["message"] = "The event has no type" }
-                        };
-                        results.Add(new JsonObject { ["eventId"] = eventId, ["eventResultType"] = "FAILURE", ["failure"] = failure });
+                        results.Add(new JsonObject { ["eventId"] = eventId, ["eventResultType"] = "FAILURE", ["failure"] = FailureDto("invalid_event", "The event has no type") });
                         continue;
                     }
                     user.events.Add(new JsonObject
