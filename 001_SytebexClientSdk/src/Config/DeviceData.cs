@@ -127,7 +127,7 @@ namespace Sytebex.ClientSdk.Config
 		 */
 		public static int GetDeviceBasedSeed(string salt)
 		{
-			int hash = (GetDeviceId() + salt).GetHashCode();
+			int hash = System.Convert.ToInt32(Sytebex.Core.Crypto.Md5.CreateMd5(GetDeviceId() + salt).Substring(0, 8), 16);
 			return hash;
 		}
 
