@@ -104,11 +104,7 @@ namespace UnityEngine
         /// </summary>
         private static string AndroidId()
         {
-            using (var md5 = MD5.Create())
-            {
-                var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName));
-                return BitConverter.ToString(hash, 0, 8).Replace("-", "").ToLowerInvariant();
-            }
+            return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(Environment.MachineName)), 0, 8);
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -10,16 +11,7 @@ namespace Sytebex.Core.Crypto
         /// </summary>
         public static string CreateMd5(string input)
         {
-            using (var md5 = MD5.Create())
-            {
-                var hash = md5.ComputeHash(Encoding.UTF8.GetBytes(input));
-                var sb = new StringBuilder(hash.Length * 2);
-                foreach (var b in hash)
-                {
-                    sb.Append(b.ToString("x2"));
-                }
-                return sb.ToString();
-            }
+            return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(input)));
         }
     }
 }

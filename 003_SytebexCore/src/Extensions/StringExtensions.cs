@@ -17,7 +17,7 @@ namespace Sytebex.Core.Extensions
             {
                 return null;
             }
-            return DateTime.SpecifyKind(DateTime.UnixEpoch.AddMilliseconds(millis), DateTimeKind.Utc);
+            return DateTime.UnixEpoch.AddMilliseconds(millis);
         }
 
         /// <summary>
@@ -25,10 +25,7 @@ namespace Sytebex.Core.Extensions
         /// </summary>
         public static Guid ToGuid(this string value)
         {
-            using (var md5 = MD5.Create())
-            {
-                return new Guid(md5.ComputeHash(Encoding.UTF8.GetBytes(value)));
-            }
+            return new Guid(MD5.HashData(Encoding.UTF8.GetBytes(value)));
         }
 
         /// <summary>
