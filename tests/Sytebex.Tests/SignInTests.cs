@@ -128,9 +128,10 @@ namespace Sytebex.Tests
                 Assert.Equal(username, login.pgUsername);
 
                 var stateAtResult = UserManager.State.Init;
-                otherInstall.api.onConnectCompleted += error => stateAtResult = otherInstall.api.Debug_GetUserManagerState();
+                // The next Update may reconnect the saved account and hand on its result in the same pass.
+                otherInstall.api.onConnectCompleted += error => { if (error != null) stateAtResult = otherInstall.api.Debug_GetUserManagerState(); };
                 otherInstall.api.PgRegisterUser(username, "another");
-                Assert.True(otherInstall.Pump(() => otherInstall.connectResults.Count == 4));
+                Assert.True(otherInstall.Pump(() => otherInstall.connectResults.Count >= 4));
                 Assert.Equal("username_taken", otherInstall.connectResults[3].ErrorCode);
                 Assert.Equal(UserManager.State.NotConnected, stateAtResult);
             }
