@@ -3,8 +3,8 @@ using UnityEngine;
 namespace Sytebex.UnityCommon
 {
     /// <summary>
-    /// Keyboard checks only report keys in the editor or a Windows player; on every other platform
-    /// the filtered helpers return false.
+    /// Keyboard checks only report keys in the editor or a Windows or macOS player; on every other
+    /// platform the filtered helpers return false.
     /// </summary>
     public static class KeyboardInputUtil
     {
@@ -67,14 +67,13 @@ namespace Sytebex.UnityCommon
         }
 
         /// <summary>
-        /// The second platform check repeats the first, so only the editor and Windows players
-        /// pass.
+        /// Only the editor and Windows and macOS players pass.
         /// </summary>
         private static bool IsKeyboardAllowed()
         {
             return Application.isEditor ||
                    Application.platform == RuntimePlatform.WindowsPlayer ||
-                   Application.platform == RuntimePlatform.WindowsPlayer;
+                   Application.platform == RuntimePlatform.OSXPlayer;
         }
     }
 }

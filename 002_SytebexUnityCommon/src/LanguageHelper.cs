@@ -13,6 +13,8 @@ namespace Sytebex.UnityCommon
             AndroidJavaObject defaultLocale = localeClass.CallStatic<AndroidJavaObject>("getDefault");
             // Can be an empty string when the locale has no country.
             string countryCode = defaultLocale.Call<string>("getCountry");
+            localeClass.Dispose();
+            defaultLocale.Dispose();
             return countryCode;
         }
         
@@ -21,6 +23,8 @@ namespace Sytebex.UnityCommon
             AndroidJavaClass localeClass = new AndroidJavaClass("java/util/Locale");
             AndroidJavaObject defaultLocale = localeClass.CallStatic<AndroidJavaObject>("getDefault");
             string currentLocale = defaultLocale.Call<string>("toString");
+            localeClass.Dispose();
+            defaultLocale.Dispose();
             return currentLocale;
         }
     }

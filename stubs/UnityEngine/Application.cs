@@ -6,6 +6,7 @@ namespace UnityEngine
     {
         WindowsEditor,
         WindowsPlayer,
+        OSXPlayer,
         Android
     }
 

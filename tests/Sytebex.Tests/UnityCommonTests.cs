@@ -127,7 +127,7 @@ namespace Sytebex.Tests
         }
 
         [Fact]
-        public void KeyboardIsReadInTheEditorAndWindowsOnly()
+        public void KeyboardIsReadInTheEditorAndWindowsAndMacPlayersOnly()
         {
             Input.Press(KeyCode.LeftShift);
             Input.Press(KeyCode.Escape);
@@ -142,6 +142,10 @@ namespace Sytebex.Tests
                 Assert.True(KeyboardInputUtil.GetKeyDown(KeyCode.LeftShift));
                 Assert.False(KeyboardInputUtil.ControlActive());
 
+                Application.platform = RuntimePlatform.OSXPlayer;
+                Input.Press(KeyCode.LeftCommand);
+                Assert.True(KeyboardInputUtil.ControlActive());
+
                 Application.platform = RuntimePlatform.WindowsEditor;
                 Application.isEditor = true;
                 Engine.RunFrame();
@@ -154,6 +158,7 @@ namespace Sytebex.Tests
             {
                 Input.Release(KeyCode.LeftShift);
                 Input.Release(KeyCode.Escape);
+                Input.Release(KeyCode.LeftCommand);
                 Engine.RunFrame();
             }
         }
