@@ -87,6 +87,9 @@ namespace Sytebex.ClientSdk {
 	                }
                     else {
                         SPLogger.LogWarning(www.error);
+                        foreach( var loadTextureCallback in callbacks ) {
+                            loadTextureCallback.Invoke(url, null);
+                        }
                     }
                     // Removed only after the download finishes. Callbacks added while it was in
                     // flight went into the same list, so they were served too. After an error, a

@@ -97,6 +97,18 @@ namespace Sytebex.Tests
         }
 
         [Fact]
+        public void EventsQueuedAfterTheUserDataIsClearedLeaveTheFormerUsersEventsOut()
+        {
+            using (var client = new SdkClient().Connected())
+            {
+                client.api.SendGameEvent(SdkClient.NewEvent("COLLECT", "{}"), false);
+                client.saveData.ClearAndSaveUserData();
+                client.api.SendGameEvent(SdkClient.NewEvent("COLLECT", "{}"), false);
+                Assert.Equal(1, client.api.GetGameEventQueueSize());
+            }
+        }
+
+        [Fact]
         public void PausedOrUnreadBatchesStayQueued()
         {
             using (var client = new SdkClient().Connected())

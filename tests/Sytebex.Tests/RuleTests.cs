@@ -136,6 +136,17 @@ namespace Sytebex.Tests
             Assert.Equal("FAILURE_RECONCILE", errors[1].eventResultType);
             Assert.Equal(string.Empty, errors[1].error.ErrorCode);
             Assert.False(errors[1].skipUploadLogs);
+
+            // An event the server sent no result for is answered with an error, and the rest of
+            // the batch is still answered.
+            var answers = new List<Error>();
+            var unanswered = SdkClient.NewEvent("COLLECT", "{}", (data, error) => answers.Add(error));
+            var answered = SdkClient.NewEvent("COLLECT", "{}", (data, error) => answers.Add(error));
+            var onlyOne = new GameEventResults { eventResults = { new EventResultDto { eventId = answered.eventId, eventResultType = "SUCCESS" } } };
+            new GameEventBatchCallbackDispatcher().DispatchCallbacks(new List<GameEvent> { unanswered, answered }, onlyOne);
+            Assert.Equal(2, answers.Count);
+            Assert.Equal(string.Empty, answers[0].ErrorCode);
+            Assert.Null(answers[1]);
         }
 
         [Fact]

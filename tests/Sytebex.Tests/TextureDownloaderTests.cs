@@ -40,10 +40,10 @@ namespace Sytebex.Tests
 
             var warnings = TestDevice.CaptureLog(LogType.Warning);
             var called = false;
-            downloader.LoadTexture(new Uri(Path.Combine(TestDevice.Folder, "missing.png")).AbsoluteUri, (u, texture) => called = true);
+            downloader.LoadTexture(new Uri(Path.Combine(TestDevice.Folder, "missing.png")).AbsoluteUri, (u, texture) => called = texture == null);
             Assert.True(TestDevice.RunFramesUntil(() => warnings.Count > 0));
             Assert.Contains("missing.png", warnings[0]);
-            Assert.False(called);
+            Assert.True(called);
         }
     }
 }

@@ -52,6 +52,10 @@ namespace Sytebex.ClientSdk.Config
 				AndroidJavaObject contentResolver = currActivity.Call<AndroidJavaObject>("getContentResolver");
 				AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
 				string deviceId =  secure.CallStatic<string>("getString", contentResolver, "android_id");
+				up.Dispose();
+				currActivity.Dispose();
+				contentResolver.Dispose();
+				secure.Dispose();
 				return deviceId;
 				#endif
 			#endif

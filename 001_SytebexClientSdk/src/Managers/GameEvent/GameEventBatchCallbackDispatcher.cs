@@ -17,9 +17,9 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
         {
             foreach (var gameEvent in gameEventsSent)
             {
-                // Null when the server returned no result for this id; GetError and the
-                // response-data read below then dereference it.
-                var resultDto = FindMatchingResult(gameEventResults, gameEvent.eventId);
+                // With no result for this id, an empty result stands in, which reads as an error
+                // with an empty code.
+                var resultDto = FindMatchingResult(gameEventResults, gameEvent.eventId) ?? new EventResultDto();
                 var error = GameEventErrorExtractor.GetError(resultDto);
                 // Callbacks that fail IsValidCallback are skipped, but the error is still
                 // extracted for every event.

@@ -226,12 +226,12 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
         }
 
         /// <summary>
-        /// Runs on every save of user data. A user id becoming empty is ignored; only a change to a
-        /// non-empty id reloads the queue.
+        /// Runs on every save of user data. A change of user id, also to or from an empty one,
+        /// reloads the queue.
         /// </summary>
         private void OnUserDataPossiblyUpdated(string newUserId)
         {
-            var idChanged = userId != newUserId && !string.IsNullOrEmpty(newUserId);
+            var idChanged = userId != newUserId && !(string.IsNullOrEmpty(userId) && string.IsNullOrEmpty(newUserId));
             if (idChanged)
             {
                 SPLogger.LogDebug("User id changed. Previous: " + userId + ", new: " + newUserId);
@@ -248,9 +248,12 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
                 }
                 else
                 {
-                    // Switching between two real users loads the new user's queue. The old user's
-                    // events stay in the old user's file.
+                    // Switching to another user, or to none, loads that queue. The old user's
+                    // events stay in the old user's file, and the last sent number is kept, so
+                    // they are not reported as sent.
+                    var previousQueueSize = GetQueueSize();
                     LoadGameEventQueue();
+                    currentGameEventQueueIndex += GetQueueSize() - previousQueueSize;
                 }
                 userId = newUserId;
             }
