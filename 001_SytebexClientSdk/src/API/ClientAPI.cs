@@ -453,9 +453,9 @@ namespace Sytebex.ClientSdk.API
 			userManager.RegisterNewAnonymousUser();
 		}
 
-	    public void Debug_UploadStringToLogService(string daString, Web.DTO.Request.LogMetadata logMetadata, LogUploadCompleted onLogUploadCompleted)
+	    public void Debug_UploadStringToLogService(string logText, Web.DTO.Request.LogMetadata logMetadata, LogUploadCompleted onLogUploadCompleted)
 	    {
-		    userManager.Debug_UploadStringToLogService(daString, logMetadata, (error) => {
+		    userManager.Debug_UploadStringToLogService(logText, logMetadata, (error) => {
 				onLogUploadCompleted(error);
 			});
 		}

@@ -79,7 +79,7 @@ namespace Sytebex.ClientSdk.API
 		string GetClientSdkVersion();
 
 		bool UniverseIsUpdated();
-	    void Debug_UploadStringToLogService(string daString, LogMetadata logMetadata, LogUploadCompleted onLogUploadCompleted);
+	    void Debug_UploadStringToLogService(string logText, LogMetadata logMetadata, LogUploadCompleted onLogUploadCompleted);
 
 	    string GetUniverseHash();
 		string GetGameConfigHash();

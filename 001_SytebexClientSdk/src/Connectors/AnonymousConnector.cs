@@ -19,7 +19,7 @@ namespace Sytebex.ClientSdk.Connectors
 		/// Starts as an empty delegate so Connect can report a result even when no listener is
 		/// attached.
 		/// </summary>
-		public ConnectCompleted onConnectCompleted = (string @as, Error by) => {};
+		public ConnectCompleted onConnectCompleted = (string userId, Error error) => {};
 
 		private readonly string gameVersion;
 		

@@ -19,7 +19,7 @@ namespace Sytebex.ClientSdk.Connectors
 		/// Starts as an empty delegate so OnFacebookConnect can invoke it with no listener
 		/// attached.
 		/// </summary>
-		public ConnectCompleted onConnectCompleted = (string @as, Error by) => {};
+		public ConnectCompleted onConnectCompleted = (string userId, Error error) => {};
 		
 		public FacebookConnector(UserServiceClient userServiceClient, IClientSaveData clientSaveData, IGameStateSynchronizer gameStateSynchronizer) {
 			this.userServiceClient = userServiceClient;

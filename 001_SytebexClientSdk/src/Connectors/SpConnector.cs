@@ -18,7 +18,7 @@ namespace Sytebex.ClientSdk.Connectors
 		/// <summary>
 		/// Starts as an empty delegate so the response callback can always invoke it.
 		/// </summary>
-		public ConnectCompleted onConnectCompleted = (string @as, Error by) => {};
+		public ConnectCompleted onConnectCompleted = (string userId, Error error) => {};
 
 		private readonly string gameVersion;
 

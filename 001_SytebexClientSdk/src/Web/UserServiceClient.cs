@@ -74,9 +74,9 @@ namespace Sytebex.ClientSdk.Web
         /// Uses a 60000 ms timeout and gzips both ways, since a log body can be large.
         /// RequestLogLevel.Skip keeps the uploaded log text out of the request log.
         /// </summary>
-        public void UploadLogToServer(string theString, string userId, WebCallback onLogUploadCompleted)
+        public void UploadLogToServer(string logText, string userId, WebCallback onLogUploadCompleted)
         {
-            webSender.Post(serviceEndpointData.LogService + "/storeClientLog/userId/" + userId, theString,
+            webSender.Post(serviceEndpointData.LogService + "/storeClientLog/userId/" + userId, logText,
                 onLogUploadCompleted, 60000, null, "text/plain", false, RequestLogLevel.Skip, ResponseLogLevel.Full,
                 WwwWebHelper.RequestCompressionMode.GzipSendAndReceive, true, false);
         }

@@ -81,8 +81,8 @@ namespace Sytebex.UnityCommon.File
       AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
       AndroidJavaObject currentActivity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
       AndroidJavaObject context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
-      AndroidJavaObject filesDir = context.Call<AndroidJavaObject>("getCacheDir");
-      string path = filesDir.Call<string>("getCanonicalPath");
+      AndroidJavaObject cacheDir = context.Call<AndroidJavaObject>("getCacheDir");
+      string path = cacheDir.Call<string>("getCanonicalPath");
       return path;
     }
 

@@ -101,8 +101,8 @@ namespace Sytebex.UnityCommon.File
 
         public static T LoadOrCreateJson<T>(string filename) where T : class, new()
         {
-            bool copy;
-            return DoLoadOrCreateJson<T>(filename, out copy);
+            bool didCreate;
+            return DoLoadOrCreateJson<T>(filename, out didCreate);
         }
 
         public static T LoadOrCreateJson<T>(string filename, out bool didCreate) where T : class, new()

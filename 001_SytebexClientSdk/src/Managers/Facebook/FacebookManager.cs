@@ -19,9 +19,9 @@ namespace Sytebex.ClientSdk.Managers.Facebook
 		private readonly IClientSaveData clientSaveData;
 		private readonly TextureDownloader textureDownloader;
 		public delegate void FacebookAuthenticationCompleted(string fbUserId, string fbAuthToken);
-		public FacebookAuthenticationCompleted onFacebookAuthenticationCompleted = (string @as, string by) => {};
+		public FacebookAuthenticationCompleted onFacebookAuthenticationCompleted = (string fbUserId, string fbAuthToken) => {};
 		public delegate void FacebookProfileInfoRetrieved(FacebookProfileInfo facebookProfileInfo);
-		public FacebookProfileInfoRetrieved onFacebookProfileInfoRetrieved = (FacebookProfileInfo @as) => {};
+		public FacebookProfileInfoRetrieved onFacebookProfileInfoRetrieved = (FacebookProfileInfo facebookProfileInfo) => {};
 		public delegate void FacebookAuthenticationCancelled();
 		public FacebookAuthenticationCancelled onFacebookAuthenticationCancelled = () => {};
 		private bool initialized = false;

@@ -496,11 +496,11 @@ namespace Sytebex.ClientSdk.Managers.User
             return state == State.Init && !appstartRetryTracker.WaitForRetry;
         }
 
-        public void Debug_UploadStringToLogService(string daString, LogMetadata logMetadata, WebCallback onLogUploadCompleted)
+        public void Debug_UploadStringToLogService(string logText, LogMetadata logMetadata, WebCallback onLogUploadCompleted)
         {
             var stringBuilder = new System.Text.StringBuilder(logMetadata.ToLogHeaderFormat());
             stringBuilder.AppendLine();
-            stringBuilder.AppendLine(daString);
+            stringBuilder.AppendLine(logText);
 
             userServiceClient.UploadLogToServer(stringBuilder.ToString(), clientSaveData.GetUserData().userId, (error) => {
                 if (error == null)
