@@ -514,7 +514,7 @@ namespace Sytebex.ClientSdk.API
 
 		public string GetClientSdkVersion()
 		{
-			return "0.0.1";
+			return DeviceData.clientSdkVersion;
 		}
 
 		public void Debug_ClearGameEventQueue()

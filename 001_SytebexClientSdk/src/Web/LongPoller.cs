@@ -78,7 +78,7 @@ namespace Sytebex.ClientSdk.Web {
 	    private void WwwResponseCallback(string responseBody, Error error) {
             try {
                 if(error != null) {
-                    if(error.ErrorCode == "client_timeout") {
+                    if(error.ErrorCode == ErrorCodes.client_timeout) {
                         // Consider a force timeout a sucessful poll.
                         retryTracker.ResetRetryCount();
                     }

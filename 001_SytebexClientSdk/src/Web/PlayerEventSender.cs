@@ -120,7 +120,7 @@ namespace Sytebex.ClientSdk.Web
                             PlayerEventResponseDeserializer.DeserializeEmptyPlayerEventResult(responseString);
                         // Only the exact, case-sensitive string "SUCCESS" counts as success. Any
                         // other value, null included, is passed on as an Error built from failure.
-                        if (eventResponse.eventResultType == "SUCCESS")
+                        if (eventResponse.eventResultType == PlayerEventResponseDeserializer.eventResultSuccess)
                         {
                             callback(null);
                         }
@@ -159,7 +159,7 @@ namespace Sytebex.ClientSdk.Web
                         var eventResponse =
                             PlayerEventResponseDeserializer.DeserializePlayerEvent2<ResponseT>(
                                 responseString);
-                        if (eventResponse.eventResultType == "SUCCESS")
+                        if (eventResponse.eventResultType == PlayerEventResponseDeserializer.eventResultSuccess)
                         {
                             callback(eventResponse.eventResult, null);
                         }
@@ -183,7 +183,7 @@ namespace Sytebex.ClientSdk.Web
                 // here or from the response lambda, never both.
                 if (DelegateHelper.IsValidCallback(callback))
                 {
-                    callback(null, new Error("invalid_session", "Not connected"));
+                    callback(null, new Error(ErrorCodes.invalid_session, "Not connected"));
                 }
             }
         }

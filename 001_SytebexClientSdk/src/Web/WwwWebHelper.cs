@@ -192,7 +192,7 @@ namespace Sytebex.ClientSdk.Web
         
         private static API.DataTypes.Error UnreadableError(string wwwError)
         {
-            return new API.DataTypes.Error("unreadable_error", "Failed to parse error from response: " + (wwwError ?? ""));
+            return new API.DataTypes.Error(API.ErrorCodes.unreadable_error, "Failed to parse error from response: " + (wwwError ?? ""));
         }
 
         /// <summary>

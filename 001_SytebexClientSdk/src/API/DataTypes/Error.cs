@@ -24,14 +24,14 @@ namespace Sytebex.ClientSdk.API.DataTypes
             }
             catch
             {
-                errorCode   = "unreadable_error";
+                errorCode   = ErrorCodes.unreadable_error;
                 message     = "";
             }
         }
 
 		public static Error Timeout() 
         {
-            return new Error("client_timeout", string.Empty);
+            return new Error(ErrorCodes.client_timeout, string.Empty);
         }
 
         public static Error FakeError() 

@@ -68,7 +68,7 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
         /// </summary>
         public static SytebexDataTypes.Error GetError(EventResultDto eventResultDto)
         {
-            if(eventResultDto.eventResultType == "SUCCESS")
+            if(eventResultDto.eventResultType == PlayerEventResponseDeserializer.eventResultSuccess)
                 return null;
 
             if (eventResultDto.failure != null)

@@ -340,7 +340,7 @@ namespace Sytebex.ClientSdk.Managers.User
             {
                 state = State.AppStart;
 
-                userServiceClient.AppStart("Thor", "0.0.11",
+                userServiceClient.AppStart(DeviceData.appId, DeviceData.apiVersion,
                     DeviceData.GetOs(), DeviceData.GetModel(), DeviceData.GetDeviceName(),
                     DeviceData.GetLocale(), clientSaveData.GetUserData().userId, gameVersion, universeHash,
                     gameConfigHash, DeviceData.GetDeviceId(), (dto, error) =>
