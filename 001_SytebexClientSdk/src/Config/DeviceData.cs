@@ -17,7 +17,7 @@ namespace Sytebex.ClientSdk.Config
 
 		public static DeviceDataInfoForTracking GetDeviceDataInfoForTracking(string gameVersion)
 		{
-			DeviceDataInfoForTracking dataInfo = new DeviceDataInfoForTracking(
+			return new DeviceDataInfoForTracking(
 				GetSignInSourceId(),
 				GetDeviceId(),
 
@@ -28,8 +28,6 @@ namespace Sytebex.ClientSdk.Config
 				gameVersion,
 				GetUnityPlatform()
 			);
-
-			return dataInfo;
 		}
 
 		public static string GetUnityPlatform() {
@@ -131,8 +129,7 @@ namespace Sytebex.ClientSdk.Config
 		 */
 		public static int GetDeviceBasedSeed(string salt)
 		{
-			int hash = System.Convert.ToInt32(Sytebex.Core.Crypto.Md5.CreateMd5(GetDeviceId() + salt).Substring(0, 8), 16);
-			return hash;
+			return System.Convert.ToInt32(Sytebex.Core.Crypto.Md5.CreateMd5(GetDeviceId() + salt).Substring(0, 8), 16);
 		}
 
 		public enum Platform

@@ -72,8 +72,7 @@ namespace Sytebex.UnityCommon.File
       AndroidJavaObject currentActivity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
       AndroidJavaObject context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
       AndroidJavaObject filesDir = context.Call<AndroidJavaObject>("getFilesDir");
-      string path = filesDir.Call<string>("getCanonicalPath");
-      return path;
+      return filesDir.Call<string>("getCanonicalPath");
     }
     
     private static string GetAndroidFriendlyCachePath()
@@ -82,8 +81,7 @@ namespace Sytebex.UnityCommon.File
       AndroidJavaObject currentActivity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
       AndroidJavaObject context = currentActivity.Call<AndroidJavaObject>("getApplicationContext");
       AndroidJavaObject cacheDir = context.Call<AndroidJavaObject>("getCacheDir");
-      string path = cacheDir.Call<string>("getCanonicalPath");
-      return path;
+      return cacheDir.Call<string>("getCanonicalPath");
     }
 
     public static string GetPersistentDataPath()

@@ -93,8 +93,7 @@ namespace Sytebex.UnityCommon.Logging
             }
 
             // With no files, logging starts at thorlog000000000000.log.
-            string fullLogFilepath = Path.Combine(logFilePath, ToLogFileFormat(0));;
-            return fullLogFilepath;
+            return Path.Combine(logFilePath, ToLogFileFormat(0));
         }
 
         private void PurgeOldLogs()

@@ -54,8 +54,7 @@ namespace Sytebex.UnityCommon.Logging
         {
             string filename = GetFilenameForDate(TimeManager.CurrentClientTimeUtc());
 
-            string fullLogFilepath = Path.Combine(logFilePath, filename);
-            return fullLogFilepath;
+            return Path.Combine(logFilePath, filename);
         }
 
         private static string GetFilenameForDate(DateTime utcNow)

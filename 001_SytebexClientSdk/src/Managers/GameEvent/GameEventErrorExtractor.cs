@@ -74,7 +74,7 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
             if (eventResultDto.failure != null)
                 return new SytebexDataTypes.Error(eventResultDto.failure);
 
-            return new SytebexDataTypes.Error(string.Empty, (string)null);
+            return new SytebexDataTypes.Error(string.Empty, null);
         }
     }
 }
