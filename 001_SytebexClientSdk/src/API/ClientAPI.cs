@@ -70,7 +70,7 @@ namespace Sytebex.ClientSdk.API
 			remove { syncWarningReceivedInvoker -= value; }
 		}
 
-		private System.Action<string, string, bool> syncWarningReceivedInvoker = ( e1, e2, e3) => { };
+		private System.Action<string, string, bool> syncWarningReceivedInvoker = (eventId, errorMessage, skipLogUpload) => { };
 
 		private readonly IClientSaveData clientSaveData;
 		private string syncWarningMessage;
@@ -192,7 +192,7 @@ namespace Sytebex.ClientSdk.API
 
         public bool Debug_ToggleFailToReadResponseOfNextBatch()
         {
-            return gameEventManager.Debug_FailToReadResponseOfNextBatch();
+            return gameEventManager.Debug_ToggleFailToReadResponseOfNextBatch();
         }
 
         /// <summary>

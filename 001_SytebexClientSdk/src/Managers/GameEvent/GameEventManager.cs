@@ -148,7 +148,7 @@ namespace Sytebex.ClientSdk.Managers.GameEvent
             gameEventQueueProcesser.Debug_ClearMessages();
         }
 
-        public bool Debug_FailToReadResponseOfNextBatch()
+        public bool Debug_ToggleFailToReadResponseOfNextBatch()
         {
             return gameEventQueueProcesser.Debug_ToggleFailToReadResponseOfNextBatch();
         }
